@@ -1,0 +1,125 @@
+using Telnevia.Iqrf.Lib.Communication.Shared;
+using Telnevia.Iqrf.Lib.DpaProtocol;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Telnevia.Iqrf.Lib.Communication
+{
+    public class IqrfConfigCommunicator
+    {
+        /// <summary>
+        /// Every value of FrcConfigSubCommandSet, used for identity reads; the cast requires the
+        /// enum's underlying type to be byte.
+        /// </summary>
+        public byte[] BasicSubCommands = (byte[])System.Enum.GetValues(typeof(FrcConfigSubCommandSet));
+
+        private Telnevia.Iqrf.Lib.Communication.Shared.IqrfFrcManager m_FrcManager;
+        private int m_ChannelId;
+
+        public IqrfConfigCommunicator(int channelId)
+        {
+            this.m_ChannelId = channelId;
+            this.m_FrcManager = new Telnevia.Iqrf.Lib.Communication.Shared.IqrfFrcManager(channelId);
+        }
+
+        /// <summary>
+        /// Retries only the nodes that failed in the previous attempt. readAttempts of 0 or less
+        /// runs no FRC and reports no node as unreachable.
+        /// </summary>
+        public Telnevia.Iqrf.Lib.Communication.Shared.IqrfDeviceParameters[] ReadConfiguration(out byte[] unreachableNodesArray, int readAttempts = 1)
+        {
+            var getBondedNodeRes = Telnevia.Iqrf.Lib.DpaProtocol.DpaFramePool.GetRsp<Telnevia.Iqrf.Lib.DpaProtocol.CoordinatorGetBondedNodesReq, Telnevia.Iqrf.Lib.DpaProtocol.CoordinatorGetBondedNodesRsp>(this.m_ChannelId);
+            var filteredAddress = getBondedNodeRes.Payload.GetBondedNodeAddress();
+            var deviceParamsList = new List<IqrfDeviceParameters>();
+            var unreachableList = new List<byte>();
+            for (int attempt = readAttempts; attempt > 0; attempt--)
+            {
+                var basicResponseTimes = Enumerable.Repeat(Telnevia.Iqrf.Lib.DpaProtocol.FrcResponseTimeEnum.ResponseIn40ms, this.BasicSubCommands.Length).ToArray();
+                var nodeSubCommDefinition = filteredAddress.Select(address => new Telnevia.Iqrf.Lib.Communication.Shared.FrcNodeSubCommandsDefinition { Address = address, ResponseTimes = basicResponseTimes, SupportedFrcCommands = this.BasicSubCommands }).ToArray();
+
+                // The segments are rebuilt each attempt, so later attempts poll only the remaining
+                // unreachable nodes.
+                this.m_FrcManager.CreateFrcSegments(nodeSubCommDefinition);
+
+                // Passing null means this batch is not driven by the timer.
+                this.m_FrcManager.FrcBatch(null);
+
+                // Cleared at the start of each pass, so after the loop it holds only the last
+                // attempt's failures.
+                unreachableList.Clear();
+
+                for (var i = 0; i < filteredAddress.Length; i++)
+                {
+                    var deviceParam = this.GetDeviceParameters(filteredAddress[i]);
+                    if (deviceParam != null)
+                    {
+                        deviceParamsList.Add(deviceParam);
+                    }
+                    else
+                    {
+                        unreachableList.Add(filteredAddress[i]);
+                    }
+                }
+
+                filteredAddress = unreachableList.ToArray();
+                if (unreachableList.Count == 0)
+                {
+                    break;
+                }
+            }
+
+            unreachableNodesArray = unreachableList.ToArray();
+            return deviceParamsList.ToArray();
+        }
+
+        /// <summary>
+        /// Reads the memory map filled by the last FrcBatch. Returns null on any exception or when
+        /// type or version is zero, and the caller counts that as unreachable.
+        /// </summary>
+        private Telnevia.Iqrf.Lib.Communication.Shared.IqrfDeviceParameters GetDeviceParameters(byte address)
+        {
+            try
+            {
+                var retVal = new Telnevia.Iqrf.Lib.Communication.Shared.IqrfDeviceParameters();
+
+                retVal.Address = address;
+                var lsb = this.m_FrcManager.GetUInt16ValueFromMemoryMap(address, 240);
+                var msb = this.m_FrcManager.GetUInt16ValueFromMemoryMap(address, 241);
+                // Two 16-bit halves are joined. For example, msb 0x1234 and lsb 0x5678 give
+                // 0x12345678.
+                retVal.ModuleId = (uint)((uint)(msb << 16) | lsb);
+
+                retVal.DeviceType = (IqrfDeviceType)this.m_FrcManager.GetUInt16ValueFromMemoryMap(address, 242);
+
+                retVal.DeviceVersion = this.m_FrcManager.GetUInt16ValueFromMemoryMap(address, 243);
+
+                if (retVal.DeviceType == 0 ||
+                    retVal.DeviceVersion == 0)
+                {
+                    return null;
+                }
+                return retVal;
+            }
+            catch
+            {
+                return null;
+            }
+        }
+
+        public void BondDevice()
+        {
+
+        }
+
+        public void UnBondDevice()
+        {
+
+        }
+
+        public void Discovery()
+        {
+
+        }
+    }
+
+}

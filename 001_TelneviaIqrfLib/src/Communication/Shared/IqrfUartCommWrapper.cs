@@ -1,0 +1,101 @@
+using Telnevia.Iqrf.Lib.DpaProtocol;
+using Telnevia.Iqrf.Lib.Shared;
+using System;
+using System.IO.Ports;
+using System.Threading;
+
+
+namespace Telnevia.Iqrf.Lib.Communication.Shared
+{
+	public class IqrfUartCommWrapper : IIqrfChannel
+	{
+		private const int MaxCommBufferLength = 256;
+		private SerialPort m_SerialPort;
+		private byte[] m_CommBuffer;
+		private byte[] m_HdlcTmpBuffer;
+		private TimeSpan m_DefaultTimeout = TimeSpan.FromSeconds(5);
+
+		public IqrfUartCommWrapper(string port, int baudrate, TimeSpan defaultTimeout)
+		{
+			m_SerialPort = new SerialPort(port, baudrate);
+			m_CommBuffer = new byte[MaxCommBufferLength];
+			m_HdlcTmpBuffer = new byte[MaxCommBufferLength];
+			m_DefaultTimeout = defaultTimeout;
+		}
+
+		public IqrfUartCommWrapper(IqrfUartParams uartPortParams)
+		{
+			m_SerialPort = new SerialPort(uartPortParams.PortNumber, uartPortParams.Baudrate);
+			m_CommBuffer = new byte[MaxCommBufferLength];
+			m_HdlcTmpBuffer = new byte[MaxCommBufferLength];
+			m_DefaultTimeout = uartPortParams.Timeout;
+		}
+
+		/// <summary>
+		/// Tries up to three times and swallows failures, so a port that never opens surfaces later
+		/// as an exception from Read or Write.
+		/// </summary>
+		private void Open()
+		{
+			if (!m_SerialPort.IsOpen) {
+				const int maxTry = 3;
+				for (int i = 0; i < maxTry; i++) {
+					try {
+						m_SerialPort.Open();
+						break;
+					}
+					catch {}
+				}
+			}
+		}
+
+		public Response<T> ReadResponse<T>()
+		{
+			return ReadResponse<T>(m_DefaultTimeout);
+		}
+
+		/// <summary>
+		/// Polls every 50 ms, accumulating bytes until the HDLC layer recognises a complete frame
+		/// or the timeout passes.
+		/// </summary>
+		public Response<T> ReadResponse<T>(TimeSpan timeout)
+		{
+			Open();
+			DateTime start = DateTime.UtcNow;
+			int numReadBytes = 0;
+
+			while (true) {
+				int lastReadLength = m_SerialPort.BytesToRead;
+				if (lastReadLength > 0) {
+					// No bound check against the 256-byte buffer; a stream longer than that
+					// without a valid frame overflows Read's offset.
+					m_SerialPort.Read(m_CommBuffer, numReadBytes, lastReadLength);
+					numReadBytes += lastReadLength;
+					if (HdlcLayer.CheckReceivedFrame(m_CommBuffer, numReadBytes, m_HdlcTmpBuffer)) {
+						Logger.WriteLog(string.Format("RX: {0} \r\n {1}", typeof(T).Name, BinaryParser.HexDump(m_CommBuffer, 0, numReadBytes, 16)));
+						break;
+					}
+				}
+				if (start + timeout < DateTime.UtcNow) {
+					throw new TimeoutException(string.Format("ReadResponse timeout. {0}", typeof(T).Name));
+				}
+				Thread.Sleep(50);
+			}
+			var rsp = DpaFramePool.GetResponseInstance<T>(m_HdlcTmpBuffer);
+			// Any DPA status other than no-error, including confirmation, is thrown as an
+			// exception carrying the response.
+			if(rsp.Base.DpaError != DpaErrors.StatusNoError)
+				throw new IqrfCommRspException<T>(rsp);
+			return rsp;
+		}
+
+		public void WriteRequest(RequestBase request)
+		{
+			Open();
+			int shift = ProtocolSerializer.Serialize(m_HdlcTmpBuffer, 0, request);
+			int wasteLength = HdlcLayer.PrepareOutputBuffer(m_HdlcTmpBuffer, shift, m_CommBuffer);
+			Logger.WriteLog(string.Format("TX: \r\n {0}", BinaryParser.HexDump(m_CommBuffer, 0, wasteLength, 16)));
+			m_SerialPort.Write(m_CommBuffer, 0, wasteLength);
+		}
+	}
+}

@@ -1,0 +1,71 @@
+namespace Telnevia.Iqrf.Lib.DpaProtocol
+{
+
+    /// <summary>
+    /// FrcData holds up to 55 bytes, read from offset 9.
+    /// </summary>
+    [RspFrameType(0, PeripheralTypes.Frc)]
+    public class FrcSendRsp
+    {
+        public const int MaxFrcDataLength = 55;
+
+        private enum StatuErrorCodes : byte
+        {
+            NumberOfFrcSelectedNodesExceeded = 0xfd,
+            NonConsitentBondDoRebond = 0xfe,
+            NoBondedNodes = 0xff,
+        }
+
+        [Shared.FramePart(8, Shared.BinaryEncoding.LittleEndian)]
+        public byte Status { get; set; }
+
+        [Shared.FramePart(9, Shared.BinaryEncoding.LittleEndian)]
+        public byte[] FrcData { get; set; }
+
+        public FrcSendRsp()
+        {
+            this.FrcData = new byte[MaxFrcDataLength];
+        }
+    }
+
+    /// <summary>
+    /// Same layout as FrcSendRsp, registered under command 2.
+    /// </summary>
+    [RspFrameType(2, PeripheralTypes.Frc)]
+    public class FrcSendSelectiveRsp : FrcSendRsp
+    {
+    }
+
+    [RspFrameType(1, PeripheralTypes.Frc)]
+    public class FrcExtraResultRsp
+    {
+        /// <summary>
+        /// Holds the remaining FRC data bytes that did not fit in the main response.
+        /// </summary>
+        public const int MaxFrcExtraLength = 7;
+        [Shared.FramePart(8, Shared.BinaryEncoding.LittleEndian)]
+        public byte Status { get; set; }
+
+        [Shared.FramePart(9, Shared.BinaryEncoding.LittleEndian)]
+        public byte[] FrcData { get; set; }
+
+        public FrcExtraResultRsp()
+        {
+            this.FrcData = new byte[MaxFrcExtraLength];
+        }
+    }
+
+
+    [RspFrameType(3, PeripheralTypes.Frc)]
+    public class FrcSetFrcParamsRsp
+    {
+        [Shared.FramePart(8, Shared.BinaryEncoding.LittleEndian)]
+        public FrcResponseTimeEnum LastFrcResponseTime { get; set; }
+
+        public FrcSetFrcParamsRsp()
+        {
+            this.LastFrcResponseTime = FrcResponseTimeEnum.Unknown;
+        }
+    }
+
+}
