@@ -88,6 +88,24 @@ namespace IqrfDpaLib
         }
 
         /// <summary>
+        /// Check that the received bytes are one whole frame with a valid checksum.
+        /// </summary>
+        /// <param name="receivedBuffer">Received buffer.</param>
+        /// <param name="receivedLength">Count of received bytes.</param>
+        /// <param name="decodedBuffer">Buffer for the decoded frame.</param>
+        /// <returns>If the frame is complete and its checksum matches.</returns>
+        public static bool CheckReceivedFrame(byte[] receivedBuffer, int receivedLength, byte[] decodedBuffer)
+        {
+            if (receivedLength < 2 || !CheckMarks(receivedBuffer, receivedLength))
+            {
+                return false;
+            }
+
+            int decodedLength = UnEscapeInputBuffer(receivedBuffer, receivedLength - 1, decodedBuffer);
+            return decodedLength > 1 && CheckCrc(decodedBuffer, decodedLength);
+        }
+
+        /// <summary>
         /// Decode HDLC frames from buffer based on RFC1662.
         /// </summary>
         /// <param name="inputBuffer">Buffer with HDLC frames.</param>

@@ -91,7 +91,7 @@ namespace Telnevia.Iqrf.Lib.DpaProtocol
             var rsp = ProtocolSerializer.Deserialize<ResponseBase>(buffer, 0);
 
             //Pokud je DpaError != 0, hod exception
-            if (rsp.DpaError != DpaErrors.NoError)
+            if (rsp.DpaError != DpaErrors.StatusNoError)
             {
                 throw new ArgumentException("Response error : " + rsp.DpaError);
             }

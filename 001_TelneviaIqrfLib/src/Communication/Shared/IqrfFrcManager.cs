@@ -55,6 +55,7 @@ namespace Telnevia.Iqrf.Lib.Communication.Shared
 		/// </summary>
 		public void CreateFrcSegments(FrcNodeSubCommandsDefinition[] nodeSubcommandDef)
 		{
+			m_FrcSegments.Clear();
 			var subCommands = new HashSet<byte>();
 			for (int i = 0; i < nodeSubcommandDef.Length; i++) {
 				for (int j = 0; j < nodeSubcommandDef[i].SupportedFrcCommands.Length; j++) {
@@ -117,10 +118,6 @@ namespace Telnevia.Iqrf.Lib.Communication.Shared
 			}
 		}
 
-		/// <summary>
-		/// Segments are kept across calls, so calling CreateFrcSegments twice appends duplicate
-		/// segments.
-		/// </summary>
 		public void FrcBatch(TimerWrapperEventArgs eventArgs = null)
 		{
 			foreach (var kvp in m_FrcSegments) {

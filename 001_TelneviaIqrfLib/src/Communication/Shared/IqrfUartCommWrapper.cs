@@ -2,6 +2,7 @@ using Telnevia.Iqrf.Lib.DpaProtocol;
 using Telnevia.Iqrf.Lib.Shared;
 using System;
 using System.IO.Ports;
+using IqrfDpaLib;
 using System.Threading;
 
 
@@ -93,7 +94,7 @@ namespace Telnevia.Iqrf.Lib.Communication.Shared
 		{
 			Open();
 			int shift = ProtocolSerializer.Serialize(m_HdlcTmpBuffer, 0, request);
-			int wasteLength = HdlcLayer.PrepareOutputBuffer(m_HdlcTmpBuffer, shift, m_CommBuffer);
+			int wasteLength = HdlcLayer.PrepareInputBuffer(m_HdlcTmpBuffer, shift, m_CommBuffer);
 			Logger.WriteLog(string.Format("TX: \r\n {0}", BinaryParser.HexDump(m_CommBuffer, 0, wasteLength, 16)));
 			m_SerialPort.Write(m_CommBuffer, 0, wasteLength);
 		}
