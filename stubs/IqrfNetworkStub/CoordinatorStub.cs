@@ -90,6 +90,7 @@ namespace IqrfNetworkStub
         [DllImport("libc.so.6")] static extern int tcsetattr(int fd, int action, byte[] termios);
 
         public string SlavePath { get; private set; }
+        public IReadOnlyList<StubNode> Nodes { get { return m_Nodes; } }
 
         readonly List<StubNode> m_Nodes;
         readonly string m_LinkPath;

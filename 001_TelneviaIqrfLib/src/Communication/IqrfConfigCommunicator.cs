@@ -108,17 +108,17 @@ namespace Telnevia.Iqrf.Lib.Communication
 
         public void BondDevice()
         {
-
+            Telnevia.Iqrf.Lib.DpaProtocol.DpaFramePool.GetRsp<Telnevia.Iqrf.Lib.DpaProtocol.BondNodeReq, Telnevia.Iqrf.Lib.DpaProtocol.BondNodeRsp>(this.m_ChannelId);
         }
 
-        public void UnBondDevice()
+        public void UnBondDevice(byte address)
         {
-
+            Telnevia.Iqrf.Lib.DpaProtocol.DpaFramePool.GetRsp<Telnevia.Iqrf.Lib.DpaProtocol.RemoveBondedNodeReq, Telnevia.Iqrf.Lib.DpaProtocol.RemoveBondedNodeRsp>(this.m_ChannelId, req => req.BondAddr = address);
         }
 
         public void Discovery()
         {
-
+            Telnevia.Iqrf.Lib.DpaProtocol.DpaFramePool.GetRsp<Telnevia.Iqrf.Lib.DpaProtocol.RunDiscoveryReq, Telnevia.Iqrf.Lib.DpaProtocol.RunDiscoveryRsp>(this.m_ChannelId);
         }
     }
 

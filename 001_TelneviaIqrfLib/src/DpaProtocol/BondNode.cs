@@ -3,7 +3,7 @@ using Telnevia.Iqrf.Lib.Shared;
 namespace Telnevia.Iqrf.Lib.DpaProtocol
 {
     /// <summary>
-    /// Sealed so the frame pool preallocates an instance of it at startup; CommandNumber 3 is the
+    /// Sealed so the frame pool preallocates an instance of it at startup; CommandNumber 4 is the
     /// bond request sent to the coordinator.
     /// </summary>
     public sealed class BondNodeReq : CoordinatorReqBase
@@ -16,7 +16,7 @@ namespace Telnevia.Iqrf.Lib.DpaProtocol
 
         public BondNodeReq()
         {
-            this.CommandNumber = 3;
+            this.CommandNumber = 4;
             this.ReqAddr = 0;
             this.BondingMask = 0;
         }
