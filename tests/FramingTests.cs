@@ -31,6 +31,10 @@ namespace IqrfTests
             Assert.Equal(new byte[] { 0x01, 0x00, 0x7D, 0x5E, 0x7D, 0x5D, 0x20, 0xFF }, encoded.Skip(1).Take(8).ToArray());
             Assert.True(HdlcLayer.CheckMarks(encoded, length));
 
+            var received = new byte[32];
+            Assert.False(HdlcLayer.CheckReceivedFrame(encoded, length - 1, received));
+            Assert.True(HdlcLayer.CheckReceivedFrame(encoded, length, received));
+
             var decoded = new byte[32];
             int decodedLength = HdlcLayer.UnEscapeInputBuffer(encoded, length - 1, decoded);
             Assert.Equal(7, decodedLength);

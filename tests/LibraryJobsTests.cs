@@ -88,6 +88,11 @@ namespace IqrfTests
                 Assert.InRange(lastSleep, before, DateTime.Now);
                 Thread.Sleep(1500);
                 Assert.Equal(lastSleep, sensors.LastSleepTime);
+
+                // The time of the last read survives a restart.
+                var restarted = new IqrfSensorCommunicator(channelId);
+                restarted.Init(config);
+                Assert.Equal(lastSleep, restarted.LastSleepTime);
             }
         }
 
