@@ -24,7 +24,7 @@ namespace IqrfTests
     [Collection("DpaFramePool")]
     public class LibraryJobsTests
     {
-        internal const string Network =
+        const string Network =
             "1   0     0     0 0 0 0 0 1 0x0101 1 0x8100A001\n" +
             "3   19.25 55.5  0 0 0 0 0 1 0x8002 1 0x8100A003\n" +
             "4   0     0     0 0 0 0 1 1 0x8001 1 0x8100A004\n" +
