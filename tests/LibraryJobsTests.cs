@@ -48,6 +48,17 @@ namespace IqrfTests
                     new[] { "1 8100A001 257 1", "3 8100A003 32770 1", "7 8100A007 32769 3", "100 8100A064 32769 2" },
                     devices.Select(d => string.Format("{0} {1:X8} {2} {3}", d.Address, d.ModuleId, (ushort)d.DeviceType, d.DeviceVersion)));
             }
+
+            // 27 nodes' values end in the extra result, and the last node has the highest address.
+            var addresses = Enumerable.Range(1, 26).Append(239).ToArray();
+            using (Stand.Start(out string port, string.Concat(addresses.Select(a => a + " 0 0 0 0 0 0 0 1 0x8001 1 " + (0x8100A000 + a) + "\n"))))
+            {
+                var devices = new IqrfConfigCommunicator(RegisterChannel(port)).ReadConfiguration(out byte[] unreachable);
+
+                Assert.Empty(unreachable);
+                Assert.Equal(addresses.Select(a => string.Format("{0} {1:X8} SHT2x_Sensor", a, 0x8100A000 + a)),
+                    devices.Select(d => string.Format("{0} {1:X8} {2}", d.Address, d.ModuleId, d.DeviceType)));
+            }
         }
 
         [Fact]

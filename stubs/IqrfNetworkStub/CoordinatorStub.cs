@@ -99,6 +99,8 @@ namespace IqrfNetworkStub
         readonly Thread m_Thread;
         volatile bool m_Stop;
         byte m_FrcResponseTime;
+        // Status, then the last 9 bytes of the last FRC result.
+        byte[] m_FrcExtraResult = new byte[10];
 
         public CoordinatorStub(string linkPath, string networkPath)
         {
@@ -385,6 +387,10 @@ namespace IqrfNetworkStub
                     case 2:
                         return Reply(request, 0, FrcSelective(request));
 
+                    case 1:
+                        Console.WriteLine("FRC extra result");
+                        return Reply(request, 0, m_FrcExtraResult);
+
                     case 0 when request[6] == 0x02 && request.Length > 13:
                         Console.WriteLine("FRC acknowledged broadcast, sleep for {0} x 2.097 s", request[12] | (request[13] << 8));
                         return Reply(request, 0, new byte[56]);
@@ -394,14 +400,15 @@ namespace IqrfNetworkStub
         }
 
         /// <summary>
-        /// Status, then 55 data bytes: the k-th selected node's 16-bit value at index 2 + 2k.
+        /// Status, then the first 55 bytes of the 64-byte FRC result: the k-th selected node's
+        /// 16-bit value at index 2 + 2k. Its last 9 bytes wait for the extra result request.
         /// </summary>
         byte[] FrcSelective(byte[] request)
         {
             byte command = request[6];
-            var data = new byte[56];
+            var data = new byte[65];
             var selected = Enumerable.Range(0, 240).Where(a => 7 + a / 8 < request.Length && (request[7 + a / 8] & (1 << (a % 8))) != 0).ToList();
-            for (int k = 0; k < selected.Count && 2 + 2 * k + 1 < 55; k++)
+            for (int k = 0; k < selected.Count && 2 + 2 * k + 1 < 64; k++)
             {
                 var node = m_Nodes.FirstOrDefault(n => n.Address == selected[k] && n.Bonded && !n.Silent);
                 ushort value = node == null ? (ushort)0 : FrcValue(node, command);
@@ -409,7 +416,8 @@ namespace IqrfNetworkStub
                 data[1 + 2 + 2 * k + 1] = (byte)(value >> 8);
             }
             Console.WriteLine("FRC send selective 0x{0:X2} to {1}", command, string.Join(" ", selected));
-            return data;
+            m_FrcExtraResult = new byte[] { 0 }.Concat(data.Skip(56)).ToArray();
+            return data.Take(56).ToArray();
         }
 
         static ushort FrcValue(StubNode node, byte command)

@@ -10,9 +10,9 @@ namespace Telnevia.Iqrf.Lib.DpaProtocol
 		ResponseIn640ms = 0x20,
 		ResponseIn1280ms = 0x30,
 		ResponseIn2560ms = 0x40,
-		ResponseIn5120ms = 0x41,
-		ResponseIn10240ms = 0x42,
-		ResponseIn20480ms = 0x43,
+		ResponseIn5120ms = 0x50,
+		ResponseIn10240ms = 0x60,
+		ResponseIn20480ms = 0x70,
 		Unknown = 0xFF
 	}
 }

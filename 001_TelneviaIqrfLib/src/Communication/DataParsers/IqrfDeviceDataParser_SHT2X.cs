@@ -69,12 +69,14 @@ namespace Telnevia.Iqrf.Lib.Communication.DataParsers {
 				else {
 					m_HumidityValid = false;
 				}
-				// Throws if the node was never timestamped for this subcommand, which happens when
-				// the block exists from other nodes only.
-				m_HumidityTimeStamp = frcTimeStampMap[new FrcNodeAddressSubCommandPair() {
+				// A node never timestamped for this subcommand, when the block exists from other
+				// nodes only, has no valid value.
+				if (!frcTimeStampMap.TryGetValue(new FrcNodeAddressSubCommandPair() {
 					Address = m_Address,
 					SubCommand = (byte)SHT2X_Values.Humidity
-				}];
+				}, out m_HumidityTimeStamp)) {
+					m_HumidityValid = false;
+				}
 			}
 			else {
 				m_HumidityValid = false;
@@ -91,10 +93,12 @@ namespace Telnevia.Iqrf.Lib.Communication.DataParsers {
 				else {
 					m_TemperatureValid = false;
 				}
-				m_TemperatureTimeStamp = frcTimeStampMap[new FrcNodeAddressSubCommandPair() {
+				if (!frcTimeStampMap.TryGetValue(new FrcNodeAddressSubCommandPair() {
 					Address = m_Address,
 					SubCommand = (byte)SHT2X_Values.Temperature
-				}];
+				}, out m_TemperatureTimeStamp)) {
+					m_TemperatureValid = false;
+				}
 			}
 			else {
 				m_TemperatureValid = false;

@@ -37,8 +37,8 @@ namespace Telnevia.Iqrf.Lib.Communication.Shared
         public FrcResponseTimeEnum FrcResponseTime { get; set; }
 
         /// <summary>
-        /// One FRC response holds at most 55 data bytes, so 55 one-byte or 27 two-byte node values
-        /// fit. Beyond that an extra-result read is required.
+        /// One FRC response holds at most 55 data bytes, so 55 one-byte or, from index 2, 26
+        /// two-byte node values fit. Beyond that an extra-result read is required.
         /// </summary>
         public bool NeedExtraFrcResult
         {
@@ -46,7 +46,7 @@ namespace Telnevia.Iqrf.Lib.Communication.Shared
             {
                 return
                     (this.ValueLength == FrcValueLength.OneByte && this.NodesCount > 55) ||
-                    (this.ValueLength == FrcValueLength.TwoBytes && this.NodesCount > 27);
+                    (this.ValueLength == FrcValueLength.TwoBytes && this.NodesCount > 26);
             }
         }
 
@@ -75,10 +75,16 @@ namespace Telnevia.Iqrf.Lib.Communication.Shared
                                 {
                                     //pricitani globalniho offsetu, preskocit prvni byte  
                                     int address = ((i * 8) + j);
-                                    if (sendDataIndex < sendData.Length)
+                                    if (sendDataIndex + 1 < sendData.Length)
                                     {
                                         outputMemory[(2 * address)] = sendData[sendDataIndex];
                                         outputMemory[(2 * address) + 1] = sendData[sendDataIndex + 1];
+                                    }
+                                    else if (sendDataIndex < sendData.Length)
+                                    {
+                                        // The value's second byte is the first of the extra result.
+                                        outputMemory[(2 * address)] = sendData[sendDataIndex];
+                                        outputMemory[(2 * address) + 1] = extraSendData[0];
                                     }
                                     else
                                     {
@@ -96,7 +102,7 @@ namespace Telnevia.Iqrf.Lib.Communication.Shared
         }
 
         /// <summary>
-        /// 239 addresses times 2 bytes gives 478 bytes, indexed as 2*address.
+        /// 240 addresses (0 to 239) times 2 bytes gives 480 bytes, indexed as 2*address.
         /// </summary>
         public static byte[] AllocMemory(FrcValueLength valueLength)
         {
@@ -108,7 +114,7 @@ namespace Telnevia.Iqrf.Lib.Communication.Shared
                     }
                 case FrcValueLength.TwoBytes:
                     {
-                        return new byte[239 * 2];
+                        return new byte[240 * 2];
                     }
                 default: throw new NotSupportedException();
             }

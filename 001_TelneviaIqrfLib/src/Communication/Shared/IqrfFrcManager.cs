@@ -17,7 +17,7 @@ namespace Telnevia.Iqrf.Lib.Communication.Shared
 
 		private Dictionary<byte, List<FrcSegment>> m_FrcSegments = new Dictionary<byte, List<FrcSegment>>();
 		private byte[] m_FrcPayloadTemp = new byte[55];
-		private byte[] m_FrcExtraResultTemp = new byte[7];
+		private byte[] m_FrcExtraResultTemp = new byte[9];
 		private FrcResponseTimeEnum m_LastFrcResponseTime;
 		private int m_ChannelId;
 
@@ -153,10 +153,10 @@ namespace Telnevia.Iqrf.Lib.Communication.Shared
 				}
 				foreach (var frcSegment in segmentList) {
 					// The response time parameter is only sent when it differs from the last one
-					// sent on this channel, saving a round trip.
+					// set on this channel, saving a round trip.
 					if (frcSegment.FrcResponseTime != m_LastFrcResponseTime) {
-						m_LastFrcResponseTime = frcSegment.FrcResponseTime;
 						DpaFramePool.GetRsp<FrcSetParamsReq, FrcSetFrcParamsRsp>(m_ChannelId, req => req.FrcResponseTime = frcSegment.FrcResponseTime);
+						m_LastFrcResponseTime = frcSegment.FrcResponseTime;
 					}
 
 					// A pause stops after the parameter step but before the next request, leaving

@@ -66,16 +66,18 @@ namespace Telnevia.Iqrf.Lib.Communication.Shared
 			int numReadBytes = 0;
 
 			while (true) {
-				int lastReadLength = m_SerialPort.BytesToRead;
+				// The read is capped at the free space left in the 256-byte buffer.
+				int lastReadLength = Math.Min(m_SerialPort.BytesToRead, MaxCommBufferLength - numReadBytes);
 				if (lastReadLength > 0) {
-					// No bound check against the 256-byte buffer; a stream longer than that
-					// without a valid frame overflows Read's offset.
 					m_SerialPort.Read(m_CommBuffer, numReadBytes, lastReadLength);
 					numReadBytes += lastReadLength;
 					if (HdlcLayer.CheckReceivedFrame(m_CommBuffer, numReadBytes, m_HdlcTmpBuffer)) {
 						Logger.WriteLog(string.Format("RX: {0} \r\n {1}", typeof(T).Name, BinaryParser.HexDump(m_CommBuffer, 0, numReadBytes, 16)));
 						break;
 					}
+					// A full buffer with no frame is dropped, and reading goes on until the timeout.
+					if (numReadBytes == MaxCommBufferLength)
+						numReadBytes = 0;
 				}
 				if (start + timeout < DateTime.UtcNow) {
 					throw new TimeoutException(string.Format("ReadResponse timeout. {0}", typeof(T).Name));
