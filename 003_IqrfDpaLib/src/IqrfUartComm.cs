@@ -40,8 +40,7 @@ namespace IqrfDpaLib
             {
                 int repeatCounter = 0;
 
-                // Up to three attempts are made. If all of them fail, the exceptions are swallowed
-                // and the later Write or Read fails instead.
+                // Up to three attempts are made. If all of them fail, the last exception is thrown.
                 while (repeatCounter < 3)
                 {
                     try
@@ -51,7 +50,10 @@ namespace IqrfDpaLib
                     }
                     catch
                     {
-                        repeatCounter++;
+                        if (++repeatCounter == 3)
+                        {
+                            throw;
+                        }
                     }
                 }
             }
@@ -108,6 +110,8 @@ namespace IqrfDpaLib
                     //check 0x7E is first
                     if (m_RxBuffer[0] != 0x7E)
                     {
+                        // The bad bytes are dropped so later receives start from empty.
+                        m_Offset = 0;
                         throw new InvalidDataException("Bad frame format. No 0x7E mark on start.");
                     }
 

@@ -33,8 +33,7 @@ namespace Telnevia.Iqrf.Lib.Communication.Shared
 		}
 
 		/// <summary>
-		/// Tries up to three times and swallows failures, so a port that never opens surfaces later
-		/// as an exception from Read or Write.
+		/// Tries up to three times; the last failure is thrown with its cause.
 		/// </summary>
 		private void Open()
 		{
@@ -45,7 +44,10 @@ namespace Telnevia.Iqrf.Lib.Communication.Shared
 						m_SerialPort.Open();
 						break;
 					}
-					catch {}
+					catch {
+						if (i == maxTry - 1)
+							throw;
+					}
 				}
 			}
 		}
