@@ -40,7 +40,8 @@ namespace Telnevia.Iqrf.Lib.DpaProtocol
     public class FrcExtraResultRsp
     {
         /// <summary>
-        /// Holds the remaining 9 bytes of the 64-byte FRC data that did not fit in the main response.
+        /// Holds the remaining 9 bytes of the 64-byte FRC data that did not fit in the main
+        /// response.
         /// </summary>
         public const int MaxFrcExtraLength = 9;
         [Shared.FramePart(8, Shared.BinaryEncoding.LittleEndian)]
