@@ -75,7 +75,7 @@ namespace IqrfTests
             {
                 var coordinator = new IqrfUartComm(port, 57600, TimeSpan.FromSeconds(2));
 
-                Assert.Equal(0x05, DpaFrame.ParseIoGetReq(Exchange(coordinator, DpaFrame.IoGetReq(m_Buffer, 1))).PortA);
+                Assert.Equal(0x05, DpaFrame.ParseIoGetRsp(Exchange(coordinator, DpaFrame.IoGetReq(m_Buffer, 1))).PortA);
             }
         }
 
@@ -99,11 +99,11 @@ namespace IqrfTests
                 };
 
                 DpaFrame.ValidateIoSetRsp(Exchange(coordinator, DpaFrame.IoSetReq(m_Buffer, 2, ledGreenOn)));
-                var state = DpaFrame.ParseIoGetReq(Exchange(coordinator, DpaFrame.IoGetReq(m_Buffer, 2)));
+                var state = DpaFrame.ParseIoGetRsp(Exchange(coordinator, DpaFrame.IoGetReq(m_Buffer, 2)));
                 Assert.Equal((0x02, 0x06), (state.PortA, state.PortC));
 
                 DpaFrame.ValidateIoSetRsp(Exchange(coordinator, DpaFrame.IoSetReq(m_Buffer, 2, ledGreenOff)));
-                state = DpaFrame.ParseIoGetReq(Exchange(coordinator, DpaFrame.IoGetReq(m_Buffer, 2)));
+                state = DpaFrame.ParseIoGetRsp(Exchange(coordinator, DpaFrame.IoGetReq(m_Buffer, 2)));
                 Assert.Equal((0x02, 0x02), (state.PortA, state.PortC));
             }
         }

@@ -187,7 +187,7 @@ namespace IqrfComm
                         coordinator.Receive(buffer);
                         DpaFrame.ParseConfirmationRsp(buffer);
                         coordinator.Receive(buffer);
-                        DigitalIoState state = DpaFrame.ParseIoGetReq(buffer);
+                        DigitalIoState state = DpaFrame.ParseIoGetRsp(buffer);
                         // Only bit 0 of port A is shown, which is the pin set as input on node 1.
                         Console.WriteLine(" \t\tIO State: " + (state.PortA & 0x01));
                     }

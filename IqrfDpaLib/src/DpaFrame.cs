@@ -332,7 +332,7 @@ namespace IqrfDpaLib
         /// </summary>
         /// <param name="buffer">content of response frame.</param>
         /// <returns>Struct with Digital I/O state.</returns>
-        public static DigitalIoState ParseIoGetReq(byte[] buffer)
+        public static DigitalIoState ParseIoGetRsp(byte[] buffer)
         {
             if (buffer[3] != 0x82 || buffer[6] != 0x00)
             {

@@ -35,10 +35,10 @@ namespace IqrfDpaLib
         {
             // The checksum covers bytes 0 to inputLength-2, which excludes the last byte, where
             // the received checksum sits.
-            byte iteratorCrc = OneWireCrc.CalcOneWireCrc(inputBuffer, 0, inputLength - 2);
+            byte calculatedCrc = OneWireCrc.CalcOneWireCrc(inputBuffer, 0, inputLength - 2);
             byte recCrc = inputBuffer[inputLength - 1];
 
-            if (recCrc != iteratorCrc)
+            if (recCrc != calculatedCrc)
             {
                 return false;
             }
@@ -73,7 +73,7 @@ namespace IqrfDpaLib
                 if (inputBuffer[k] == 0x7E || inputBuffer[k] == 0x7D)
                 {
                     outputBuffer[i++] = 0x7D;
-                    outputBuffer[i++] = (byte)(inputBuffer[k] ^ (byte)0x20);
+                    outputBuffer[i++] = (byte)(inputBuffer[k] ^ 0x20);
                 }
                 else
                     outputBuffer[i++] = inputBuffer[k];
@@ -134,7 +134,7 @@ namespace IqrfDpaLib
                     {
                         throw new InvalidDataException("Incomplete escape sequence in frame.");
                     }
-                    outputBuffer[o++] = ((byte)(inputBuffer[k] ^ (byte)0x20));
+                    outputBuffer[o++] = (byte)(inputBuffer[k] ^ 0x20);
                 }
                 else
                 {

@@ -104,8 +104,8 @@ namespace IqrfDpaLib
                         btr = m_RxBuffer.Length - m_Offset;
                     }
 
-                    int offset = m_SerialPort.Read(m_RxBuffer, m_Offset, btr);
-                    m_Offset += offset;
+                    int readLength = m_SerialPort.Read(m_RxBuffer, m_Offset, btr);
+                    m_Offset += readLength;
 
                     //check 0x7E is first
                     if (m_RxBuffer[0] != 0x7E)
@@ -158,7 +158,7 @@ namespace IqrfDpaLib
                 // byte.
                 if (startTime + m_ReadTimeout < DateTime.UtcNow)
                 {
-                    throw new TimeoutException(string.Format("Receive timeout"));
+                    throw new TimeoutException("Receive timeout");
                 }
 
                 System.Threading.Thread.Sleep(50);
