@@ -16,7 +16,7 @@ namespace Telnevia.Iqrf.Lib.DpaProtocol
 
         public BondNodeReq()
         {
-            this.CommandNumber = 4;
+            this.CommandNumber = (byte)CoordinatorCommand.BondNode;
             this.ReqAddr = 0;
             this.BondingMask = 0;
         }
@@ -27,7 +27,7 @@ namespace Telnevia.Iqrf.Lib.DpaProtocol
     /// Found by the pool through command 4 on the coordinator peripheral; fields start at offset 8,
     /// after the response header.
     /// </summary>
-    [RspFrameType(4, PeripheralTypes.Coordinator)]
+    [RspFrameType((byte)CoordinatorCommand.BondNode, PeripheralTypes.Coordinator)]
     public class BondNodeRsp
     {
         [FramePart(8, BinaryEncoding.LittleEndian)]

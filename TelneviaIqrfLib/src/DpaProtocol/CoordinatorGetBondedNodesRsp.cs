@@ -5,7 +5,7 @@ namespace Telnevia.Iqrf.Lib.DpaProtocol
     /// <summary>
     /// Bitmap of bonded nodes: bit j of byte i marks address i*8+j.
     /// </summary>
-    [RspFrameType(2, PeripheralTypes.Coordinator)]
+    [RspFrameType((byte)CoordinatorCommand.GetBondedNodes, PeripheralTypes.Coordinator)]
     public class CoordinatorGetBondedNodesRsp
     {
         /// <summary>

@@ -3,7 +3,7 @@ namespace Telnevia.Iqrf.Lib.DpaProtocol
     /// <summary>
     /// Same bitmap layout as the bonded-nodes response, returned for command 1.
     /// </summary>
-    [RspFrameType(1, PeripheralTypes.Coordinator)]
+    [RspFrameType((byte)CoordinatorCommand.GetDiscoveredNodes, PeripheralTypes.Coordinator)]
     public class CoordinatorGetDiscoveredNodesRsp
     {
         internal const byte DiscoveredNodesArrayCount = 32;

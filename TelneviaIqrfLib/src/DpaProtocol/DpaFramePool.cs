@@ -152,7 +152,7 @@ namespace Telnevia.Iqrf.Lib.DpaProtocol
             }
 
             var channel = DpaFramePool.DpaChannelPool[channelId].Channel;       //< get the channel
-            channel.WriteRequest((RequestBase)((TReq)req));                     //< write the request 
+            channel.WriteRequest((TReq)req);                                   //< write the request 
             return channel.ReadResponse<TRsp>();                                //< return the response
         }
 

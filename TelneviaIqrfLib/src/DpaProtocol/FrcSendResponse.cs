@@ -4,12 +4,12 @@ namespace Telnevia.Iqrf.Lib.DpaProtocol
     /// <summary>
     /// FrcData holds up to 55 bytes, read from offset 9.
     /// </summary>
-    [RspFrameType(0, PeripheralTypes.Frc)]
+    [RspFrameType((byte)FrcCommand.Send, PeripheralTypes.Frc)]
     public class FrcSendRsp
     {
         public const int MaxFrcDataLength = 55;
 
-        private enum StatuErrorCodes : byte
+        private enum StatusErrorCodes : byte
         {
             NumberOfFrcSelectedNodesExceeded = 0xfd,
             NonConsitentBondDoRebond = 0xfe,
@@ -31,12 +31,12 @@ namespace Telnevia.Iqrf.Lib.DpaProtocol
     /// <summary>
     /// Same layout as FrcSendRsp, registered under command 2.
     /// </summary>
-    [RspFrameType(2, PeripheralTypes.Frc)]
+    [RspFrameType((byte)FrcCommand.SendSelective, PeripheralTypes.Frc)]
     public class FrcSendSelectiveRsp : FrcSendRsp
     {
     }
 
-    [RspFrameType(1, PeripheralTypes.Frc)]
+    [RspFrameType((byte)FrcCommand.ExtraResult, PeripheralTypes.Frc)]
     public class FrcExtraResultRsp
     {
         /// <summary>
@@ -57,7 +57,7 @@ namespace Telnevia.Iqrf.Lib.DpaProtocol
     }
 
 
-    [RspFrameType(3, PeripheralTypes.Frc)]
+    [RspFrameType((byte)FrcCommand.SetFrcParams, PeripheralTypes.Frc)]
     public class FrcSetFrcParamsRsp
     {
         [Shared.FramePart(8, Shared.BinaryEncoding.LittleEndian)]

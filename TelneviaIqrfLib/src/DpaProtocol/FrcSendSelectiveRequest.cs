@@ -7,7 +7,7 @@ namespace Telnevia.Iqrf.Lib.DpaProtocol
         public FrcReqBase()
         {
             // 0xFC is the destination address set for every FRC request.
-            this.NodeAddress = 0xFC;
+            this.NodeAddress = (ushort)ReservedAddress.LocalInterface;
             this.PeripheralNumber = PeripheralTypes.Frc;
         }
     }
@@ -22,7 +22,7 @@ namespace Telnevia.Iqrf.Lib.DpaProtocol
 
         public FrcSendReq()
         {
-            this.CommandNumber = 0;
+            this.CommandNumber = (byte)FrcCommand.Send;
             // 30 bytes of user data, starting at offset 7.
             this.UserData = new byte[0x1E];
         }
@@ -32,7 +32,7 @@ namespace Telnevia.Iqrf.Lib.DpaProtocol
     {
         public FrcExtraResultReq()
         {
-            this.CommandNumber = 1;
+            this.CommandNumber = (byte)FrcCommand.ExtraResult;
         }
     }
 
@@ -68,7 +68,7 @@ namespace Telnevia.Iqrf.Lib.DpaProtocol
 
         public FrcSendSelectiveReq()
         {
-            this.CommandNumber = 2;
+            this.CommandNumber = (byte)FrcCommand.SendSelective;
             this.SelectedNodes = new byte[30];
             this.UserData = new byte[25];
         }
@@ -83,7 +83,7 @@ namespace Telnevia.Iqrf.Lib.DpaProtocol
         public FrcSetParamsReq()
         {
             this.FrcResponseTime = FrcResponseTimeEnum.ResponseIn320ms;
-            this.CommandNumber = 3;
+            this.CommandNumber = (byte)FrcCommand.SetFrcParams;
         }
 
     }
