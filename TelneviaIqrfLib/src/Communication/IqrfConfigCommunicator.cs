@@ -13,29 +13,29 @@ namespace Telnevia.Iqrf.Lib.Communication
         /// </summary>
         public byte[] BasicSubCommands = (byte[])System.Enum.GetValues(typeof(FrcConfigSubCommandSet));
 
-        private Telnevia.Iqrf.Lib.Communication.Shared.IqrfFrcManager m_FrcManager;
+        private IqrfFrcManager m_FrcManager;
         private int m_ChannelId;
 
         public IqrfConfigCommunicator(int channelId)
         {
             this.m_ChannelId = channelId;
-            this.m_FrcManager = new Telnevia.Iqrf.Lib.Communication.Shared.IqrfFrcManager(channelId);
+            this.m_FrcManager = new IqrfFrcManager(channelId);
         }
 
         /// <summary>
         /// Retries only the nodes that failed in the previous attempt. readAttempts of 0 or less
         /// runs no FRC and reports no node as unreachable.
         /// </summary>
-        public Telnevia.Iqrf.Lib.Communication.Shared.IqrfDeviceParameters[] ReadConfiguration(out byte[] unreachableNodesArray, int readAttempts = 1)
+        public IqrfDeviceParameters[] ReadConfiguration(out byte[] unreachableNodesArray, int readAttempts = 1)
         {
-            var getBondedNodeRes = Telnevia.Iqrf.Lib.DpaProtocol.DpaFramePool.GetRsp<Telnevia.Iqrf.Lib.DpaProtocol.CoordinatorGetBondedNodesReq, Telnevia.Iqrf.Lib.DpaProtocol.CoordinatorGetBondedNodesRsp>(this.m_ChannelId);
+            var getBondedNodeRes = DpaFramePool.GetRsp<CoordinatorGetBondedNodesReq, CoordinatorGetBondedNodesRsp>(this.m_ChannelId);
             var filteredAddress = getBondedNodeRes.Payload.GetBondedNodeAddress();
             var deviceParamsList = new List<IqrfDeviceParameters>();
             var unreachableList = new List<byte>();
             for (int attempt = readAttempts; attempt > 0; attempt--)
             {
-                var basicResponseTimes = Enumerable.Repeat(Telnevia.Iqrf.Lib.DpaProtocol.FrcResponseTimeEnum.ResponseIn40ms, this.BasicSubCommands.Length).ToArray();
-                var nodeSubCommDefinition = filteredAddress.Select(address => new Telnevia.Iqrf.Lib.Communication.Shared.FrcNodeSubCommandsDefinition { Address = address, ResponseTimes = basicResponseTimes, SupportedFrcCommands = this.BasicSubCommands }).ToArray();
+                var basicResponseTimes = Enumerable.Repeat(FrcResponseTimeEnum.ResponseIn40ms, this.BasicSubCommands.Length).ToArray();
+                var nodeSubCommDefinition = filteredAddress.Select(address => new FrcNodeSubCommandsDefinition { Address = address, ResponseTimes = basicResponseTimes, SupportedFrcCommands = this.BasicSubCommands }).ToArray();
 
                 // The segments are rebuilt each attempt, so later attempts poll only the remaining
                 // unreachable nodes.
@@ -76,22 +76,22 @@ namespace Telnevia.Iqrf.Lib.Communication
         /// Reads the memory map filled by the last FrcBatch. Returns null on any exception or when
         /// type or version is zero, and the caller counts that as unreachable.
         /// </summary>
-        private Telnevia.Iqrf.Lib.Communication.Shared.IqrfDeviceParameters GetDeviceParameters(byte address)
+        private IqrfDeviceParameters GetDeviceParameters(byte address)
         {
             try
             {
-                var retVal = new Telnevia.Iqrf.Lib.Communication.Shared.IqrfDeviceParameters();
+                var retVal = new IqrfDeviceParameters();
 
                 retVal.Address = address;
-                var lsb = this.m_FrcManager.GetUInt16ValueFromMemoryMap(address, 240);
-                var msb = this.m_FrcManager.GetUInt16ValueFromMemoryMap(address, 241);
+                var lsb = this.m_FrcManager.GetUInt16ValueFromMemoryMap(address, (byte)FrcConfigSubCommandSet.SerialNumberLowWord);
+                var msb = this.m_FrcManager.GetUInt16ValueFromMemoryMap(address, (byte)FrcConfigSubCommandSet.SerialNumberHighWord);
                 // Two 16-bit halves are joined. For example, msb 0x1234 and lsb 0x5678 give
                 // 0x12345678.
-                retVal.ModuleId = (uint)((uint)(msb << 16) | lsb);
+                retVal.ModuleId = (uint)(msb << 16) | lsb;
 
-                retVal.DeviceType = (IqrfDeviceType)this.m_FrcManager.GetUInt16ValueFromMemoryMap(address, 242);
+                retVal.DeviceType = (IqrfDeviceType)this.m_FrcManager.GetUInt16ValueFromMemoryMap(address, (byte)FrcConfigSubCommandSet.HwPid);
 
-                retVal.DeviceVersion = this.m_FrcManager.GetUInt16ValueFromMemoryMap(address, 243);
+                retVal.DeviceVersion = this.m_FrcManager.GetUInt16ValueFromMemoryMap(address, (byte)FrcConfigSubCommandSet.HwPidVer);
 
                 if (retVal.DeviceType == 0 ||
                     retVal.DeviceVersion == 0)
@@ -108,17 +108,17 @@ namespace Telnevia.Iqrf.Lib.Communication
 
         public void BondDevice()
         {
-            Telnevia.Iqrf.Lib.DpaProtocol.DpaFramePool.GetRsp<Telnevia.Iqrf.Lib.DpaProtocol.BondNodeReq, Telnevia.Iqrf.Lib.DpaProtocol.BondNodeRsp>(this.m_ChannelId);
+            DpaFramePool.GetRsp<BondNodeReq, BondNodeRsp>(this.m_ChannelId);
         }
 
         public void UnBondDevice(byte address)
         {
-            Telnevia.Iqrf.Lib.DpaProtocol.DpaFramePool.GetRsp<Telnevia.Iqrf.Lib.DpaProtocol.RemoveBondedNodeReq, Telnevia.Iqrf.Lib.DpaProtocol.RemoveBondedNodeRsp>(this.m_ChannelId, req => req.BondAddr = address);
+            DpaFramePool.GetRsp<RemoveBondedNodeReq, RemoveBondedNodeRsp>(this.m_ChannelId, req => req.BondAddr = address);
         }
 
         public void Discovery()
         {
-            Telnevia.Iqrf.Lib.DpaProtocol.DpaFramePool.GetRsp<Telnevia.Iqrf.Lib.DpaProtocol.RunDiscoveryReq, Telnevia.Iqrf.Lib.DpaProtocol.RunDiscoveryRsp>(this.m_ChannelId);
+            DpaFramePool.GetRsp<RunDiscoveryReq, RunDiscoveryRsp>(this.m_ChannelId);
         }
     }
 
