@@ -63,7 +63,7 @@ namespace Telnevia.Iqrf.Lib.Communication.DataParsers {
 				if ((raw_value & 0xC000) == 0xC000) {
 					raw_value = (UInt16)(raw_value ^ 0xC000);        //MSB=11-->OKAY
 					// Raw 0x2000 (8192) gives -6 + 8192 * 0.00762939453125 = 56.5 %RH.
-					m_Humidity = (float)(-6 + (0.00762939453125 * (double)raw_value));
+					m_Humidity = (float)(-6 + (0.00762939453125 * raw_value));
 					m_HumidityValid = true;
 				}
 				else {
@@ -83,11 +83,11 @@ namespace Telnevia.Iqrf.Lib.Communication.DataParsers {
 			}
 
 			if (frcMemoryMap.TryGetValue((byte)SHT2X_Values.Temperature, out arr)) {
-				UInt16 raw_value = (UInt16)BinaryParser.GetUInt16FromBuffer(arr, 2 * m_Address, BinaryEncoding.LittleEndian);
+				UInt16 raw_value = BinaryParser.GetUInt16FromBuffer(arr, 2 * m_Address, BinaryEncoding.LittleEndian);
 				if ((raw_value & 0xC000) == 0xC000) {
 					raw_value = (UInt16)(raw_value ^ 0xC000);
 					// Raw 0x2000 gives -46.85 + 8192 * 0.01072509765625 = 41.01 °C.
-					m_Temperature = (float)(-46.85 + (0.01072509765625 * (double)raw_value));
+					m_Temperature = (float)(-46.85 + (0.01072509765625 * raw_value));
 					m_TemperatureValid = true;
 				}
 				else {

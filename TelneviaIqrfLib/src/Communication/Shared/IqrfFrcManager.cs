@@ -16,8 +16,8 @@ namespace Telnevia.Iqrf.Lib.Communication.Shared
 		public Dictionary<FrcNodeAddressSubCommandPair, DateTime> FrcTimeStampMap { get; private set; }
 
 		private Dictionary<byte, List<FrcSegment>> m_FrcSegments = new Dictionary<byte, List<FrcSegment>>();
-		private byte[] m_FrcPayloadTemp = new byte[55];
-		private byte[] m_FrcExtraResultTemp = new byte[9];
+		private byte[] m_FrcPayloadTemp = new byte[FrcSendRsp.MaxFrcDataLength];
+		private byte[] m_FrcExtraResultTemp = new byte[FrcExtraResultRsp.MaxFrcExtraLength];
 		private FrcResponseTimeEnum m_LastFrcResponseTime;
 		private int m_ChannelId;
 
@@ -64,25 +64,25 @@ namespace Telnevia.Iqrf.Lib.Communication.Shared
 			}
 
 			foreach (var subCommand in subCommands) {
-				var nodseSupportingCurrFrbCommand = nodeSubcommandDef.Where(cDef => cDef.SupportedFrcCommands.Contains(subCommand)).ToArray();
+				var nodesSupportingCurrFrcCommand = nodeSubcommandDef.Where(cDef => cDef.SupportedFrcCommands.Contains(subCommand)).ToArray();
 				var commandInfo = FrcUserCommandInfo.GetFrcInfo(subCommand);
-				if (nodseSupportingCurrFrbCommand.Length > 0) {
+				if (nodesSupportingCurrFrcCommand.Length > 0) {
 					var selectionArray = new byte[30];
 					var addressList = new List<byte>();
 					var currNodeCounter = 0;
 					var currFrcResponseTime = FrcResponseTimeEnum.Unknown;
-					foreach (var nodeDef in nodseSupportingCurrFrbCommand) {
+					foreach (var nodeDef in nodesSupportingCurrFrcCommand) {
 						addressList.Add(nodeDef.Address);
 						// Selection bitmap: node 10 sets bit 2 of byte 1; 30 bytes cover addresses
 						// 0 to 239.
 						selectionArray[nodeDef.Address / 8] |= (byte)(1 << (nodeDef.Address % 8));
 						currNodeCounter++;
-						var possition = Array.IndexOf(nodeDef.SupportedFrcCommands, subCommand);
-						var currentFrbResponseTime = nodeDef.ResponseTimes[possition];
+						var position = Array.IndexOf(nodeDef.SupportedFrcCommands, subCommand);
+						var nodeFrcResponseTime = nodeDef.ResponseTimes[position];
 						// The segment uses the slowest response time any of its nodes needs, so no
 						// node is cut off.
-						if (currFrcResponseTime == FrcResponseTimeEnum.Unknown || currentFrbResponseTime > currFrcResponseTime) // higher response time needed
-							currFrcResponseTime = currentFrbResponseTime;
+						if (currFrcResponseTime == FrcResponseTimeEnum.Unknown || nodeFrcResponseTime > currFrcResponseTime) // higher response time needed
+							currFrcResponseTime = nodeFrcResponseTime;
 						if (currNodeCounter >= commandInfo.MaxNodesInResponse) {
 							FrcSegment segment = new FrcSegment() {
 								FrcSubCommand = subCommand,
@@ -199,7 +199,7 @@ namespace Telnevia.Iqrf.Lib.Communication.Shared
 
 		public void SendSleepBroadcast(TimeSpan periode)
 		{
-			var rsp = DpaFramePool.GetRsp<FrcSendReq, FrcSetFrcParamsRsp>(m_ChannelId, req => {
+			DpaFramePool.GetRsp<FrcSendReq, FrcSendRsp>(m_ChannelId, req => {
 				req.FrcSubCommand = (byte)FrcPredefinedCommand.AcknowledgedBroadcastBits;
 				req.UserData[0] = 8;
 				req.UserData[1] = 2;

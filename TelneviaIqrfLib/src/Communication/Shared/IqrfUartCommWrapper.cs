@@ -97,10 +97,10 @@ namespace Telnevia.Iqrf.Lib.Communication.Shared
 		public void WriteRequest(RequestBase request)
 		{
 			Open();
-			int shift = ProtocolSerializer.Serialize(m_HdlcTmpBuffer, 0, request);
-			int wasteLength = HdlcLayer.PrepareInputBuffer(m_HdlcTmpBuffer, shift, m_CommBuffer);
-			Logger.WriteLog(string.Format("TX: \r\n {0}", BinaryParser.HexDump(m_CommBuffer, 0, wasteLength, 16)));
-			m_SerialPort.Write(m_CommBuffer, 0, wasteLength);
+			int requestLength = ProtocolSerializer.Serialize(m_HdlcTmpBuffer, 0, request);
+			int frameLength = HdlcLayer.PrepareInputBuffer(m_HdlcTmpBuffer, requestLength, m_CommBuffer);
+			Logger.WriteLog(string.Format("TX: \r\n {0}", BinaryParser.HexDump(m_CommBuffer, 0, frameLength, 16)));
+			m_SerialPort.Write(m_CommBuffer, 0, frameLength);
 		}
 	}
 }
